@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class PlayAudio : MonoBehaviour
+{
+    public string soundID = "click";
+
+    public void Play()
+    {
+        AudioManager.PlayAudio(soundID);
+    }
+}
