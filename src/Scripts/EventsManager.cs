@@ -42,3 +42,8 @@ public class EventsManager : MonoBehaviour
         if (slots.ContainsKey(signal) && slots[signal].Contains(slot)) slots[signal].Remove(slot);
     }
 }
+
+public enum EventSignal
+{
+    ChangeLanguage
+}

@@ -132,6 +132,10 @@ public class Player : MonoBehaviour
             return;
         }
 
+        if (SwimmingCheck(Time.deltaTime)) return;
+
+        if (ClimbCheck()) return;
+
         GroundCheck();
 
         if (JumpCheck())

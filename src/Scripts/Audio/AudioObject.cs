@@ -272,32 +272,8 @@ public class AudioObject : MonoBehaviour
     }
 }
 
-public static class AudioObject_Extension
+public static partial class AudioObject_Extension
 {
-    public static AudioObject GetItemByID(this List<AudioObject> list, string _mark) 
-    {
-        foreach(AudioObject o in list)
-        {
-            if (o.ID == _mark)
-            {
-                return o;
-            }
-        }
-        return null;
-    }
-
-    public static AudioObject GetEqualItem(this List<AudioObject> list, AudioObject _equal_object)
-    {
-        foreach (AudioObject o in list)
-        {
-            if (o.Equal(_equal_object))
-            {
-                return o;
-            }
-        }
-        return null;
-    }
-
     public static bool ContainsInstance(this List<AudioObject> list, AudioObject _instance)
     {
         for (int i = 0; i < list.Count; i++)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
-using UnityEngine.SocialPlatforms;
 
 public class Localizator : MonoBehaviour
 {
@@ -167,4 +166,9 @@ public class Localizator : MonoBehaviour
 
     #endregion
 
+}
+
+public enum LanguageID
+{
+    EN, RU
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 
-public static class AudioObject_Extension
+public static partial class AudioObject_Extension
 {
     public static List<AudioObject> GetItemsByID(this List<AudioObject> list, string _id)
     {

@@ -426,3 +426,8 @@ public class AudioTemplateList
     public AudioType type;
     public List<AudioTemplate> list = new List<AudioTemplate>();
 }
+
+public enum AudioType
+{
+    UI, World, Music
+}

@@ -65,4 +65,9 @@ public static class Vector3Extension {
             };
         }
 
+    public static Vector3 ToY(this Vector3 vector, float y)
+        {
+            return new Vector3(vector.x, y, vector.z);
+        }
+
 }
