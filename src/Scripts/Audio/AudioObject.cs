@@ -26,6 +26,7 @@ public class AudioObject : MonoBehaviour
     [SerializeField]
     private List<AudioSource> randomList = new List<AudioSource>();
 
+    [SerializeField, HideInInspector]
     private bool freeSoundInited = false;
 
     private bool initedID = false;
