@@ -15,7 +15,7 @@ namespace UnityEngine
 
         public virtual string name { get => objName; set => objName = value; }
         public int GetEntityId() => id;
-        public override string ToString() => name + " (" + GetType().Name + ")";
+        public override string ToString() => name + " (" + GetType().FullName + ")";
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => id;
 
