@@ -30,7 +30,7 @@ namespace UnityEngine
             if (wasActive != gameObject.activeInHierarchy) Engine.SetActiveTree(gameObject, !wasActive);
         }
 
-        Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
+        internal Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
 
         public Vector3 position

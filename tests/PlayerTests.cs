@@ -119,6 +119,26 @@ public class PlayerTests : World
     }
 
     [Fact]
+    public void ClimbsOntoAWallsSlopedTop()
+    {
+        Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
+        Box("Wall", new Vector3(0, 0.8f, 0.67f), new Vector3(4, 1.6f, 1), Climbable);
+        Box("Top", new Vector3(0, 1.619f, 0.679f), new Vector3(4, 0.2f, 1), Climbable).transform.rotation = Quaternion.Euler(-14, 0, 0);
+        var player = BuildPlayer(Vector3.zero);
+        var animator = player.GetComponent<Animator>();
+        Engine.Frame(0.02f);
+        Move.SetValue(new Vector2(0, 1));
+        for (int i = 0; i < 100 && !animator.GetBool("climb_on_top"); i++)
+        {
+            Engine.Frame(0.02f);
+            if (animator.GetFloat("climb_speed") == 1) player.transform.position += Vector3.up * 0.002f; // the climb clip's root motion
+        }
+        Assert.True(animator.GetBool("climb_on_top"));
+        Assert.False(animator.GetBool("climb"));
+        Assert.True(animator.applyRootMotion);
+    }
+
+    [Fact]
     public void ClimbsDownAnEdgeThroughTheRootAnimation()
     {
         Box("Ledge", new Vector3(0, -2.5f, 0), new Vector3(4, 5, 0.4f));
