@@ -149,4 +149,20 @@ public class FlowTests : World
         events.Send_SIGNAL(EventSignal.ChangeLanguage);
         Assert.Equal(1, calls);
     }
+
+    [Fact]
+    public void TheExampleLoadsTheLevelAndThePlayerWalksRunsJumpsAndLands()
+    {
+        var log = new System.IO.StringWriter();
+        var console = System.Console.Out;
+        System.Console.SetOut(log);
+        try { System.Reflection.Assembly.Load("Example").GetType("Program").GetMethod("Main", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null); }
+        finally { System.Console.SetOut(console); }
+        var text = log.ToString();
+        Assert.Contains("scene loaded: Level1", text);
+        Assert.Contains("sprint True", text);
+        Assert.Contains("grounded False", text);
+        Assert.Contains("sound: step-1", text);
+        Assert.True(Player.Instance.transform.position.z > 12);
+    }
 }
