@@ -82,6 +82,18 @@ public class PlayerTests : World
     }
 
     [Fact]
+    public void SlidesWhereNoWalkableGroundIsUnderItsFeet()
+    {
+        Box("Ledge", new Vector3(0, -0.5f, 0), new Vector3(2, 1, 2));
+        var player = BuildPlayer(new Vector3(0, 0, 1.17f));
+        Move.SetValue(new Vector2(0, 1));
+        Engine.Frame(0.02f);
+        Engine.Frame(0.02f);
+        Assert.True(player.slide);
+        Assert.Equal(1.17f, player.transform.position.z, 0.001f);
+    }
+
+    [Fact]
     public void GrabsAClimbableWallClimbsItTiresAndLetsGoOnJump()
     {
         Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
