@@ -127,11 +127,8 @@ namespace UnityEngine
             }
             else if (obj is Component c)
             {
-                if (c is Behaviour b) { Disable(b); if (b.awoken) b.OnDestroyInternal(); }
-                if (c is MonoBehaviour mb) mb.StopAllCoroutines();
-                c.destroyed = true;
+                Remove(c);
                 c.go.components.Remove(c);
-                all.Remove(c);
             }
             else obj.destroyed = true;
         }
@@ -139,14 +136,16 @@ namespace UnityEngine
         static void Remove(GameObject go)
         {
             foreach (var child in go.transform.children.ToArray()) Remove(child.gameObject);
-            foreach (var c in go.components.ToArray())
-            {
-                if (c is Behaviour b && b.awoken) b.OnDestroyInternal();
-                if (c is MonoBehaviour mb) mb.StopAllCoroutines();
-                c.destroyed = true;
-                all.Remove(c);
-            }
+            foreach (var c in go.components.ToArray()) Remove(c);
             go.destroyed = true;
+        }
+
+        static void Remove(Component c)
+        {
+            if (c is Behaviour b) { Disable(b); if (b.awoken) b.OnDestroyInternal(); }
+            if (c is MonoBehaviour mb) mb.StopAllCoroutines();
+            c.destroyed = true;
+            all.Remove(c);
         }
     }
 
@@ -211,10 +210,10 @@ namespace UnityEngine
         {
             if (target.GetType().Assembly == typeof(Cloner).Assembly) return;
             foreach (var f in Fields(target.GetType()))
-                if (f.GetValue(target) == null && !typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType.IsClass && (f.FieldType == typeof(string) || f.FieldType.IsArray || f.FieldType.IsGenericType))
-                    f.SetValue(target, Empty(f.FieldType));
+                if (f.GetValue(target) == null && HasEmpty(f.FieldType)) f.SetValue(target, Empty(f.FieldType));
         }
 
+        static bool HasEmpty(Type t) => t == typeof(string) || t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>));
         static object Empty(Type t) => t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t);
 
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth = 0)
@@ -225,7 +224,7 @@ namespace UnityEngine
         static object Copy(object value, Type type, Dictionary<Object, Object> map, int depth)
         {
             if (value is Object o) return map.TryGetValue(o, out var m) ? m : o;
-            if (value == null) return type.IsClass && !typeof(Object).IsAssignableFrom(type) && (type == typeof(string) || type.IsArray || type.IsGenericType) ? Empty(type) : null;
+            if (value == null) return HasEmpty(type) ? Empty(type) : null;
             var t = value.GetType();
             if (t.IsValueType || t == typeof(string) || depth > 7) return value;
             if (value is Array a)

@@ -19,7 +19,7 @@ public class PlayerTests : World
         Assert.Equal(0, player.transform.position.z, 0.05f);
         Assert.True(player.Grounded);
 
-        InputSystemSprint(true);
+        Sprint.SetPressed(true);
         Run(1);
         Assert.Equal(1.5f + 4f, player.transform.position.x, 0.1f);
         Assert.Equal(1 - 1 / 20f, player.Stamina, 0.01f);
@@ -29,13 +29,11 @@ public class PlayerTests : World
         Assert.Equal(5.5f + 1.5f, player.transform.position.x, 0.1f);
         Assert.Equal(4.5f, Get<float>(player, "sprintCooldown"), 0.1f);
 
-        InputSystemSprint(false);
+        Sprint.SetPressed(false);
         Move.SetValue(Vector2.zero);
         Run(0.5f);
         Assert.True(player.Stamina > 0.45f);
     }
-
-    static void InputSystemSprint(bool down) => UnityEngine.InputSystem.InputSystem.actions.FindAction("Sprint").SetPressed(down);
 
     [Fact]
     public void JumpsAfterAMomentCarriesAlongItsFacingAndLandsWithAStep()
