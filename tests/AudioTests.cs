@@ -276,6 +276,24 @@ public class AudioTests : World
         }
         Assert.Equal(2, clips.Count);
         Assert.Single(manager.sounds);
+
+        var cricket = Make<AudioSource>("Cricket");
+        cricket.gameObject.SetActive(false);
+        cricket.clip = Clip("chirp", 0.3f);
+        var chirp = cricket.gameObject.AddComponent<AudioObject>();
+        chirp.useGameObjectNameForID = false;
+        Set(chirp, "_id", "chirp");
+        chirp.playOnEnable = true;
+        cricket.transform.position = new Vector3(1, 0, 2);
+        for (int i = 0; i < 2; i++)
+        {
+            Run(0.4f);
+            cricket.gameObject.SetActive(false);
+            cricket.gameObject.SetActive(true);
+            var playing = Playing(manager);
+            Assert.Equal(("chirp", new Vector3(1, 0, 2)), (Assert.Single(playing).ID, playing[0].transform.position));
+        }
+        Assert.Equal(new[] { bird, chirp }, manager.sounds);
     }
 
     [Fact]

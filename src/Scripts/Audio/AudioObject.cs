@@ -95,7 +95,7 @@ public class AudioObject : MonoBehaviour
                     AudioManager.PlayAudio(ID, transform.position);
                 }
             }
-            else
+            else if (AudioManager.Instance != null && AudioManager.Instance.sounds.ContainsInstance(this))
             {
                 AudioManager.PlayAudio(ID, transform.position);
             }

@@ -164,7 +164,6 @@ public class AudioManager : MonoBehaviour
 
         AudioObject template = Instantiate(original, clones_root.transform);
         template.SetID(original.ID);
-        template.playOnEnable = false;
         audioPool.Add(template);
         return template;
     }
