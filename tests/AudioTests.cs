@@ -78,6 +78,10 @@ public class AudioTests : World
         Run(0.3f);
         Assert.False(last.IsPlaying);
         Assert.True(forest.IsPlaying);
+
+        manager.StartBackgroundMusicTheme("cave");
+        Run(6);
+        Assert.DoesNotContain(list.pool, t => t.IsPlaying);
     }
 
     [Fact]
@@ -111,6 +115,20 @@ public class AudioTests : World
         wind.SetupMaxDistance(false, 7);
         wind.SetupVolumeRollof(false, AudioRolloffMode.Linear);
         Assert.Equal((30f, AudioRolloffMode.Logarithmic), (wind.audioSource.maxDistance, wind.audioSource.rolloffMode));
+
+        // a collapsing sound and a longer random clip keep full volume until their own fade-out
+        var data = manager.audioSet[0].audioList[0];
+        data.collapse = true;
+        wind.Stop();
+        wind = manager.PlayAudio("wind");
+        Run(0.5f);
+        Assert.Equal(0.5f, wind.audioSource.volume, 0.001f);
+        data.randomData = Make<AudioRandomClips>();
+        data.randomData.clips.Add(new Audio_Setting { clip = Clip("wind-long", 3) });
+        wind.Stop();
+        wind = manager.PlayAudio("wind");
+        Run(1);
+        Assert.Equal(0.5f, wind.audioSource.volume, 0.001f);
     }
 
     [Fact]
@@ -139,6 +157,17 @@ public class AudioTests : World
         Assert.True(rain.IsPlaying);
         Run(0.3f);
         Assert.False(rain.IsPlaying);
+
+        // a random clip of another length mixes near its own end
+        manager.audioSet[0].audioList[0].randomData = Make<AudioRandomClips>();
+        manager.audioSet[0].audioList[0].randomData.clips.Add(new Audio_Setting { clip = Clip("rain-long", 2) });
+        rain = (AudioTemplate_Loop)manager.PlayAudio("rain");
+        first = rain.audioSource;
+        Run(1.2f);
+        Assert.Same(first, rain.audioSource);
+        Assert.False(rain.audioSource2.isPlaying);
+        Run(0.7f);
+        Assert.NotSame(first, rain.audioSource);
     }
 
     [Fact]

@@ -50,7 +50,7 @@ public class PlayAudio3D : MonoBehaviour
             audioTemplate.audioSource.playOnAwake = playOnEnable;
             audioTemplate.audioSource.enabled = false;
             audioTemplate.audioSource.enabled = true;
-            audioTemplate.transform.SetParent(transform);
+            audioTemplate.transform.SetParent(parentForSound != null ? parentForSound : transform);
         }
     }
 

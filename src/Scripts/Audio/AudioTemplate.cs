@@ -25,6 +25,8 @@ public class AudioTemplate : MonoBehaviour
 
     internal float fadeMultiplier = 1f;
 
+    internal float randomVolumeMultiplier = 1f;
+
     [SerializeField]
     protected float flexibleVolumeMultiplier = 1f;
 
@@ -103,6 +105,7 @@ public class AudioTemplate : MonoBehaviour
         original = _data;
 
         flexibleVolumeMultiplier = 1f;
+        randomVolumeMultiplier = 1f;
 
         if (_data.randomData != null)
         {
@@ -111,6 +114,7 @@ public class AudioTemplate : MonoBehaviour
             if (s != null)
             {
                 audioSource.clip = s.clip;
+                randomVolumeMultiplier = s.volume;
                 audioSource.volume = _data.volume * s.volume * multiplier;
             }
             else
@@ -160,7 +164,7 @@ public class AudioTemplate : MonoBehaviour
         if (original == null) return;
 
         settingVolumeMultiplier = multiplier;
-        audioSource.volume = original.volume * settingVolumeMultiplier * flexibleVolumeMultiplier;
+        audioSource.volume = original.volume * randomVolumeMultiplier * settingVolumeMultiplier * flexibleVolumeMultiplier;
     }
 
     public virtual void Play()
@@ -182,7 +186,7 @@ public class AudioTemplate : MonoBehaviour
 
         if (fadeTimeSec > 0f)
         {
-            audioSource.volume = original.volume * settingVolumeMultiplier * (fadeTimer / fadeTimeSec) * flexibleVolumeMultiplier;
+            audioSource.volume = original.volume * randomVolumeMultiplier * settingVolumeMultiplier * (fadeTimer / fadeTimeSec) * flexibleVolumeMultiplier;
         }
 
         lifeTime = 0f;
@@ -242,7 +246,7 @@ public class AudioTemplate : MonoBehaviour
 
     public virtual void Fade()
     {
-        lifeTime = original.clip.length - fadeTimeSec;
+        lifeTime = audioSource.clip.length - fadeTimeSec;
         stopOnFade = true;
 
     }
@@ -251,7 +255,7 @@ public class AudioTemplate : MonoBehaviour
     {
         if (paused || original == null) return;
 
-        if (original.collapse)
+        if (original.collapse && fadeTimeSec <= 0f)
         {
             lifeTime += deltaTime;
         }
@@ -261,7 +265,7 @@ public class AudioTemplate : MonoBehaviour
 
             lifeTime += deltaTime;
 
-            if (lifeTime > original.clip.length - fadeTimeSec)
+            if (lifeTime > audioSource.clip.length - fadeTimeSec)
             {
                 //FADE
 
@@ -293,12 +297,12 @@ public class AudioTemplate : MonoBehaviour
                 }
             }
 
-            audioSource.volume = original.volume * settingVolumeMultiplier * fadeMultiplier * flexibleVolumeMultiplier;
+            audioSource.volume = original.volume * randomVolumeMultiplier * settingVolumeMultiplier * fadeMultiplier * flexibleVolumeMultiplier;
         }
     }
 
     public virtual void OnChangeFlexibleVolume(float oldValue)
     {
-        audioSource.volume = original.volume * settingVolumeMultiplier * fadeMultiplier * flexibleVolumeMultiplier;
+        audioSource.volume = original.volume * randomVolumeMultiplier * settingVolumeMultiplier * fadeMultiplier * flexibleVolumeMultiplier;
     }
 }

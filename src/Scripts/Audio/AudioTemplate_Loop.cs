@@ -127,7 +127,7 @@ public class AudioTemplate_Loop : AudioTemplate
         if (original == null) return;
 
         settingVolumeMultiplier = multiplier;
-        audioSource.volume = original.volume * settingVolumeMultiplier;
+        audioSource.volume = original.volume * settingVolumeMultiplier * flexibleVolumeMultiplier;
         audioSource2.volume = audioSource.volume;
     }
 
@@ -259,7 +259,7 @@ public class AudioTemplate_Loop : AudioTemplate
 
         float mixPart = 0.2f;
 
-        float mixTimeSec = original.clip.length * mixPart;
+        float mixTimeSec = audioSource.clip.length * mixPart;
 
         float fadeM = 1f;
 
@@ -281,12 +281,12 @@ public class AudioTemplate_Loop : AudioTemplate
             
         }
 
-        if (lifeTime >= original.clip.length - mixTimeSec)
+        if (lifeTime >= audioSource.clip.length - mixTimeSec)
         {
             float outpart = mixTimeSec * 0.5f;
             mixTimer += deltaTime;
 
-            if (lifeTime < original.clip.length - outpart)
+            if (lifeTime < audioSource.clip.length - outpart)
             {
                 //on mixing process
                 if (!startMix)

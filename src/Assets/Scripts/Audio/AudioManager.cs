@@ -220,7 +220,7 @@ public class AudioManager : MonoBehaviour
 
     public Coroutine StartTimer(float time, UnityAction action)
     {
-        if (time <= 0f || action == null) { return null; }
+        if (time <= 0f || action == null) { action?.Invoke(); return null; }
         return StartCoroutine(Timer_Coroutine(time, action));
     }
 

@@ -362,6 +362,8 @@ public class AudioList
             if (theme == "" || (audioList[i].clip.name.Length >= theme.Length && audioList[i].clip.name.Substring(0, theme.Length) == theme)) { maxPossible++; }
         }
 
+        if (maxPossible == 0) { return null; }
+
         if (exceptList.Count >= maxPossible)
         {
             if (maxPossible == 1)
