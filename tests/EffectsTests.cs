@@ -133,6 +133,14 @@ public class ToolsTests : World
         Assert.Null(ragdoll.bonesRB);
         Assert.False(spine.TryGetComponent<Joint>(out _) || spine.TryGetComponent<Collider>(out _) || spine.TryGetComponent<Rigidbody>(out _));
         Assert.NotNull(body.GetComponent<Rigidbody>());
+
+        var hand = new GameObject("Hand").AddComponent<Rigidbody>();
+        hand.transform.SetParent(body.transform);
+        ragdoll.AutoSetup();
+        ragdoll.ActivateRagdoll();
+        Assert.False(hand.isKinematic);
+        ragdoll.DeactivateRagdoll();
+        Assert.True(hand.isKinematic);
     }
 
     [Fact]
@@ -152,7 +160,7 @@ public class ToolsTests : World
         Set(tool, "curve", curve);
         tool.SaveCurrentData();
         tool.saved[0].id = "climb_y";
-        Assert.Same(curve, tool.GetDataByID("climb_y").curve);
+        Assert.Equal(curve.keys, tool.GetDataByID("climb_y").curve.keys);
         Assert.Equal(1.5f, tool.GetDataByID("climb_y").clip.length);
         Assert.Null(tool.GetDataByID("climb_x"));
     }

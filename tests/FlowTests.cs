@@ -60,6 +60,23 @@ public class FlowTests : World
         game.FinishLevel();
         Assert.Equal("Worst2", FadeAndLoad(game));
         Assert.Equal(2, PlayerData.Instance.levelNum);
+
+        // a scene that holds a manager of its own, loaded again, leaves the persistent one in charge
+        GameManager copy = null;
+        SceneManager.AddScene("Menu", () =>
+        {
+            copy = new GameObject("Boot").AddComponent<GameManager>();
+            copy.fadeScreen = Make<UI_FadeScreen>("Fade", copy.transform);
+            copy.fadeScreen.animator = copy.fadeScreen.gameObject.AddComponent<Animator>();
+        });
+        game.LoadScene("Menu");
+        Assert.Equal("Menu", FadeAndLoad(game));
+        Assert.Same(game, GameManager.Instance);
+        Assert.Equal(2, PlayerData.Instance.levelNum);
+        var copyFade = copy.fadeScreen.animator;
+        game.NewGame();
+        Assert.Equal("L1", FadeAndLoad(game));
+        Assert.Equal(0, copyFade.GetFloat("speed_multiplier"));
     }
 
     [Fact]

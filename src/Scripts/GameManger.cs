@@ -39,6 +39,12 @@ public class GameManager : MonoBehaviour
 
     private void Awake()
     {
+        if (instance != null)
+        {
+            Destroy(this);
+            return;
+        }
+
         instance = this;
 
         playerData = new PlayerData("player_data");
@@ -145,6 +151,12 @@ public class GameManager : MonoBehaviour
     private void OnSceneUnloaded(Scene scene)
     {
 
+    }
+
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneUnloaded -= OnSceneUnloaded;
     }
 }
 

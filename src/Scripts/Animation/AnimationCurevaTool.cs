@@ -40,7 +40,7 @@ public class AnimationCurvesTool : MonoBehaviour
         AnimationCurveData savedData = new AnimationCurveData
         {
             clip = clip,
-            curve = curve,
+            curve = new AnimationCurve(curve.keys),
             property = property
         };
 

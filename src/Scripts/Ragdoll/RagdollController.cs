@@ -26,15 +26,20 @@ public class RagdollController : MonoBehaviour
 
         for (int i = 0; i < bonesColliders.Length; i++)
         {
-            bonesColliders[i].enabled = false;
+            if (bonesColliders[i] != null) { bonesColliders[i].enabled = false; }
         }
 
     }
+    [ContextMenu("Activate")]
+    public void ActivateRagdoll()
+    {
+        ActivateRagdoll(false);
+    }
+
     /// <summary>
     /// Activating Ragdoll
     /// </summary>
     /// <param name="addForce"> push the head when activating</param>
-    [ContextMenu("Activate")]
     public void ActivateRagdoll(bool addForce = false)
     {
         animator.enabled = false;
@@ -57,7 +62,7 @@ public class RagdollController : MonoBehaviour
 
         for (int i = 0; i < bonesColliders.Length; i++)
         {
-            bonesColliders[i].enabled = true;
+            if (bonesColliders[i] != null) { bonesColliders[i].enabled = true; }
         }
 
         if(addForce && headRB != null)
