@@ -272,6 +272,7 @@ public class Player : MonoBehaviour
                 }
             }
         }
+        else ff_timer = 0;
 
         if (waitGroundedAnimationTimer > 0) waitGroundedAnimationTimer -= Time.deltaTime;
 
@@ -379,6 +380,7 @@ public class Player : MonoBehaviour
     }
 
     public bool swimming;
+    bool waterJumpSound;
 
     bool SwimmingCheck(float deltaTime)
     {
@@ -431,9 +433,12 @@ public class Player : MonoBehaviour
             {
                 if (jumpState > 1 || animator.GetBool("free_fall"))
                 {
-                    AudioManager2.main.PlayAudioInWorld("water-jump", AudioType.World, transform.position);
+                    if (!waterJumpSound) AudioManager2.main.PlayAudioInWorld("water-jump", AudioType.World, transform.position);
+                    waterJumpSound = true;
                 }
+                else waterJumpSound = false;
             }
+            else waterJumpSound = false;
 
             if (transform.position.y < swimLevelY)
             {
@@ -534,7 +539,7 @@ public class Player : MonoBehaviour
     }
     private void OnCollisionExit(Collision collision)
     {
-        transform.SetParent(null);
+        if (transform.parent == collision.collider.transform) transform.SetParent(null);
         RemoveCollision(collision);
     }
 
@@ -553,7 +558,7 @@ public class Player : MonoBehaviour
     {
         AnimatorStateInfo st = animator.GetCurrentAnimatorStateInfo(0);
         var d = animationCurves.GetDataByID(id);
-        float l = d.clip.length * st.speed;
+        float l = d.clip.length / st.speed;
         float t0 = st.normalizedTime - (int)st.normalizedTime;
         float t1 = t0 + deltaTime / l;
         return d.curve.Evaluate(t1) - d.curve.Evaluate(t0);

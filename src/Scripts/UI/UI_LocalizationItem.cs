@@ -73,7 +73,7 @@ public class UI_LocalizationItem : MonoBehaviour
 
     public void UpdateLocalizationData()
     {
-        if (loc_inited && key != "")
+        if (loc_inited && key != "" && translateFunc != null)
             tmp.text = translateFunc(key);
     }
 
