@@ -41,7 +41,7 @@ public class Vehicle_SaveData
 }
 #endregion
 
-#region  Extinctions
+#region  Extensions
 public static class PlayerData_Extension 
 {
     public static bool HasID(this List<String_Int> list,  string _id)
