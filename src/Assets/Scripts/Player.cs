@@ -189,8 +189,8 @@ public class Player : MonoBehaviour
 
         var camera = Camera.main;
         var camForward2D = new Vector2(camera.transform.forward.x, camera.transform.forward.z);
-        var camAngel = Vector2.SignedAngle(new Vector2(0, 1), camForward2D);
-        var moveVector = startVector.RotateFromY_Deg(camAngel);
+        var camAngle = Vector2.SignedAngle(new Vector2(0, 1), camForward2D);
+        var moveVector = startVector.RotateFromY_Deg(camAngle);
         return moveVector;
     }
     Vector3 CalculateWorldMoveVector_VerticalMove(Vector2 moveValue)
@@ -199,14 +199,14 @@ public class Player : MonoBehaviour
         var startVector = new Vector3(moveValue.x, moveValue.y, 0);
 
         var camForward2D = new Vector2(camera.transform.up.x, camera.transform.up.y);
-        var camAngel = Vector2.SignedAngle(new Vector2(1, 0), camForward2D);
-        var moveVertical = startVector.RotateFromZ_Deg(camAngel);
+        var camAngle = Vector2.SignedAngle(new Vector2(1, 0), camForward2D);
+        var moveVertical = startVector.RotateFromZ_Deg(camAngle);
 
 
         var startVectorHorizontal = new Vector3(moveValue.x, 0, moveValue.y);
         camForward2D = new Vector2(camera.transform.forward.x, camera.transform.forward.z);
-        camAngel = Vector2.SignedAngle(new Vector2(0, 1), camForward2D);
-        var moveHorizontal = startVectorHorizontal.RotateFromY_Deg(camAngel);
+        camAngle = Vector2.SignedAngle(new Vector2(0, 1), camForward2D);
+        var moveHorizontal = startVectorHorizontal.RotateFromY_Deg(camAngle);
 
         var y = Mathf.Cos(Mathf.Deg2Rad * Vector3.Angle(moveVertical, transform.up));
         var x = Mathf.Cos(Mathf.Deg2Rad * Vector3.Angle(moveVertical, transform.right));
@@ -229,7 +229,6 @@ public class Player : MonoBehaviour
         }
         lastY = rb.linearVelocity.y;
 
-        var checkOrigin = new Vector3(transform.position.x, transform.position.y - GroundedOffset, transform.position.z);
         var check = Physics.SphereCast(transform.position + Vector3.up * 0.4f + Vector3.up * 0.01f,
             0.2f,
             Vector3.down, out var groundCastInfo, 0.30f, walkableLayers);
@@ -280,10 +279,10 @@ public class Player : MonoBehaviour
         {
             slide = true;
 
-            var sp = Physics.SphereCastAll(transform.position, 0.15f, Vector3.down, 0.1f, walkableLayers, QueryTriggerInteraction.Ignore);
-            foreach (var ss in sp)
+            var slopeHits = Physics.SphereCastAll(transform.position, 0.15f, Vector3.down, 0.1f, walkableLayers, QueryTriggerInteraction.Ignore);
+            foreach (var slopeHit in slopeHits)
             {
-                if (Vector3.Angle(Vector3.up, ss.normal) < walkableAngle) slide = false;
+                if (Vector3.Angle(Vector3.up, slopeHit.normal) < walkableAngle) slide = false;
             }
         }
         else
@@ -306,7 +305,7 @@ public class Player : MonoBehaviour
 
         if (jumpState > 0)
         {
-            transform.position += jumpVector * Time.deltaTime * speed * 1;
+            transform.position += jumpVector * Time.deltaTime * speed;
 
             if (stamina < 1) stamina += Time.deltaTime / 10;
 
@@ -337,22 +336,22 @@ public class Player : MonoBehaviour
                     }
                     else
                     {
-                        const float nessesaryStamina = 0.05f;
+                        const float necessaryStamina = 0.05f;
                         if (stamina <= 0) return false;
 
 
-                        var stamina_force_parameter = Mathf.Min(stamina, nessesaryStamina) / nessesaryStamina;
+                        var stamina_force_parameter = Mathf.Min(stamina, necessaryStamina) / necessaryStamina;
 
-                        stamina -= stamina_force_parameter * nessesaryStamina;
+                        stamina -= stamina_force_parameter * necessaryStamina;
 
-                        var _mov = new Vector3(moveValue.x, 0f, moveValue.y);
-                        var _cam = Camera.main;
-                        var _camForward2D = new Vector2(_cam.transform.forward.x, _cam.transform.forward.z);
-                        var _camAngel = Vector2.SignedAngle(new Vector2 (0, 1), _camForward2D);
-                        var __mov = _mov.RotateFromY_Deg(_camAngel);
+                        var startVector = new Vector3(moveValue.x, 0f, moveValue.y);
+                        var camera = Camera.main;
+                        var camForward2D = new Vector2(camera.transform.forward.x, camera.transform.forward.z);
+                        var camAngle = Vector2.SignedAngle(new Vector2 (0, 1), camForward2D);
+                        var moveVector = startVector.RotateFromY_Deg(camAngle);
 
-                        var _targetRot = Quaternion.LookRotation(new Vector3(__mov.x, 0, __mov.z));
-                        transform.rotation = Quaternion.RotateTowards(transform.rotation, _targetRot, Time.deltaTime * rotationSpeed);
+                        var rotationTarget = Quaternion.LookRotation(new Vector3(moveVector.x, 0, moveVector.z));
+                        transform.rotation = Quaternion.RotateTowards(transform.rotation, rotationTarget, Time.deltaTime * rotationSpeed);
 
                         this.StartTimer(0.2f, () =>
                         {
@@ -628,7 +627,7 @@ public class Player : MonoBehaviour
 
             if (Physics.Raycast(newTarget, transform.forward, out var hit, 1.50f, climbingLayers))
             {
-                if(Physics.Raycast(newTarget, transform.forward, out var dwcollect, Vector3.Distance(hit.point, newTarget), climbingObstacleLayers))
+                if(Physics.Raycast(newTarget, transform.forward, out var obstacleHit, Vector3.Distance(hit.point, newTarget), climbingObstacleLayers))
                 {
                     animator.SetFloat("climb_speed", 0);
                     return true;
@@ -699,7 +698,7 @@ public class Player : MonoBehaviour
 
             if (Physics.Raycast(climbUpCastPoint.position, moveHorizontal, out var hit, 1f, climbingLayers))
             {
-                if (Physics.Raycast(climbUpCastPoint.position, moveHorizontal, out var dwcollect, Vector3.Distance(hit.point, climbUpCastPoint.position), climbingObstacleLayers))
+                if (Physics.Raycast(climbUpCastPoint.position, moveHorizontal, out var obstacleHit, Vector3.Distance(hit.point, climbUpCastPoint.position), climbingObstacleLayers))
                 {
                     return false;
                 }
@@ -714,12 +713,12 @@ public class Player : MonoBehaviour
 
             if (Grounded && Physics.Raycast(climbDownCastPoint.position, climbDownCastPoint.forward, out hit, 0.3f, climbingLayers))
             {
-                if (Physics.Raycast(transform.position + Vector3.up * 0.10f, Vector3.down, out var dwcollect, Vector3.Distance(transform.position, climbDownCastPoint.position), climbingObstacleLayers))
+                if (Physics.Raycast(transform.position + Vector3.up * 0.10f, Vector3.down, out var obstacleHit, Vector3.Distance(transform.position, climbDownCastPoint.position), climbingObstacleLayers))
                 {
                     return false;
                 }
 
-                if (Physics.Raycast(climbDownCastPoint.position, climbDownCastPoint.forward, out dwcollect, Vector3.Distance(hit.point, climbDownCastPoint.position), climbingObstacleLayers))
+                if (Physics.Raycast(climbDownCastPoint.position, climbDownCastPoint.forward, out obstacleHit, Vector3.Distance(hit.point, climbDownCastPoint.position), climbingObstacleLayers))
                 {
                     return false;
                 }
