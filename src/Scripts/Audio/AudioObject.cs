@@ -146,9 +146,9 @@ public class AudioObject : MonoBehaviour
 
     public AudioSource Synchronize(AudioObject other)
     {
-        AudioSource o_as = other.GetActiveAudioSource();
+        AudioSource otherSource = other.GetActiveAudioSource();
 
-        if (o_as != null)
+        if (otherSource != null)
         {
             if (smoothVolumeControl != null)
             {
@@ -160,7 +160,7 @@ public class AudioObject : MonoBehaviour
             {
                 foreach (AudioSource a in randomList)
                 {
-                    if (a.clip == o_as.clip)
+                    if (a.clip == otherSource.clip)
                     {
                         activeSource = a;
                         return activeSource;
@@ -169,7 +169,7 @@ public class AudioObject : MonoBehaviour
             }
             else
             {
-                if (audioSource.clip == o_as.clip )
+                if (audioSource.clip == otherSource.clip )
                 {
                     activeSource = audioSource;
                     return activeSource;

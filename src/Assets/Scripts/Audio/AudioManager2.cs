@@ -13,7 +13,7 @@ public class AudioManager2 : MonoBehaviour
     private static AudioManager2 instance;
     public static AudioManager2 main => instance;
 
-    private float musicChangeControTimer = 5;
+    private float musicChangeControlTimer = 5;
     private List<AudioData> lastMusic = new List<AudioData>();
 
     void Awake()
@@ -66,12 +66,12 @@ public class AudioManager2 : MonoBehaviour
             }
         }
 
-        if (musicChangeControTimer > 5)
+        if (musicChangeControlTimer > 5)
         {
-            musicChangeControTimer = 0;
+            musicChangeControlTimer = 0;
             BackgroundMusicControl();
         }
-        else { musicChangeControTimer += Time.deltaTime; }
+        else { musicChangeControlTimer += Time.deltaTime; }
     }
 
     public static void PlayClick()
