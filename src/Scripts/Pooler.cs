@@ -80,16 +80,16 @@ public class Pooler : MonoBehaviour
 
     public PoolingObject GetObject(GameObject prefab)
     {
-        PoolingObject compframe = FreePoolsObject(prefab);
+        PoolingObject pooledObject = FreePoolsObject(prefab);
 
-        if (compframe == null)
+        if (pooledObject == null)
         {
             Pool newPool = new Pool(prefab, DefaultMaxSize);
             pools.Add(newPool);
             return newPool.GetFreeObject(prefab);
         }
 
-        return compframe;
+        return pooledObject;
     }
 
     /// <summary>
@@ -110,7 +110,7 @@ public class Pooler : MonoBehaviour
                 }
         }
 
-        // fo not create if some pool contains it
+        // do not create if some pool contains it
 
         Pool newPool = new Pool(prefab, DefaultMaxSize);
         newPool.FullGenerate(prefab);
@@ -122,65 +122,65 @@ public class Pooler : MonoBehaviour
         Transform _parent = null, float _lifetime = 2f)
     {
         if (prefab == null) return null;
-        PoolingObject compframe = GetObject(prefab);
+        PoolingObject pooledObject = GetObject(prefab);
 
-        compframe.gameObject.transform.SetParent(_parent);
-        compframe.gameObject.transform.position = _position;
+        pooledObject.gameObject.transform.SetParent(_parent);
+        pooledObject.gameObject.transform.position = _position;
 
-        compframe.OffByTimerEffect(_lifetime);
-        return compframe.gameObject;
+        pooledObject.OffByTimerEffect(_lifetime);
+        return pooledObject.gameObject;
     }
 
     public GameObject CreateEffect(GameObject prefab, Vector3 _position, Quaternion _rotation,
          float _lifetime = 2f, Transform _parent = null)
     {
         if (prefab == null) return null;
-        PoolingObject compframe = GetObject(prefab);
+        PoolingObject pooledObject = GetObject(prefab);
 
-        compframe.gameObject.transform.SetParent(_parent);
-        compframe.gameObject.transform.position = _position;
-        compframe.gameObject.transform.rotation = _rotation;
+        pooledObject.gameObject.transform.SetParent(_parent);
+        pooledObject.gameObject.transform.position = _position;
+        pooledObject.gameObject.transform.rotation = _rotation;
 
-        compframe.OffByTimerEffect(_lifetime);
-        return compframe.gameObject;
+        pooledObject.OffByTimerEffect(_lifetime);
+        return pooledObject.gameObject;
     }
 
 
     public GameObject CreateEffect(GameObject prefab, float _lifetime = 2f, Transform _parent = null)
     {
         if (prefab == null) return null;
-        PoolingObject compframe = GetObject(prefab);
+        PoolingObject pooledObject = GetObject(prefab);
 
-        compframe.gameObject.transform.SetParent(_parent);
+        pooledObject.gameObject.transform.SetParent(_parent);
 
-        compframe.OffByTimerEffect(_lifetime);
-        return compframe.gameObject;
+        pooledObject.OffByTimerEffect(_lifetime);
+        return pooledObject.gameObject;
     }
 
     public GameObject CreateEffect(GameObject prefab, Vector3 pos, float _lifetime = 2f)
     {
         if (prefab == null) return null;
-        PoolingObject compframe = GetObject(prefab);
+        PoolingObject pooledObject = GetObject(prefab);
 
-        compframe.gameObject.transform.SetParent(null);
-        compframe.gameObject.transform.position = pos;
+        pooledObject.gameObject.transform.SetParent(null);
+        pooledObject.gameObject.transform.position = pos;
 
-        compframe.OffByTimerEffect(_lifetime);
-        return compframe.gameObject;
+        pooledObject.OffByTimerEffect(_lifetime);
+        return pooledObject.gameObject;
     }
 
         public GameObject CreateEffectLocal(GameObject prefab, Transform _parent, float _lifetime = 2f)
         {
             if (prefab == null) return null;
-        var compframe = GetObject(prefab);
+        var pooledObject = GetObject(prefab);
 
-        compframe.gameObject.transform.SetParent(_parent);
-        compframe.gameObject.transform.localPosition = Vector3.zero;
-        compframe.gameObject.transform.localEulerAngles = Vector3.zero;
+        pooledObject.gameObject.transform.SetParent(_parent);
+        pooledObject.gameObject.transform.localPosition = Vector3.zero;
+        pooledObject.gameObject.transform.localEulerAngles = Vector3.zero;
 
-            compframe.OffByTimerEffect(_lifetime);
+            pooledObject.OffByTimerEffect(_lifetime);
 
-        return compframe.gameObject;
+        return pooledObject.gameObject;
     }
 
 
@@ -191,8 +191,8 @@ public class Pooler : MonoBehaviour
             if (CurrentPool.poolContainer != null)
                 if (CurrentPool.originalRefPrefab == prefab)
                 {
-                    PoolingObject objectFinded = CurrentPool.GetFreeObject(prefab);
-                    if (objectFinded != null) return objectFinded;
+                    PoolingObject foundObject = CurrentPool.GetFreeObject(prefab);
+                    if (foundObject != null) return foundObject;
 
                 }
 
@@ -224,9 +224,9 @@ public class Pooler : MonoBehaviour
         public void ClearNullReferences()
         {
             List<PoolingObject> needDelete = new List<PoolingObject>();
-            foreach (PoolingObject curPool in objects)
+            foreach (PoolingObject obj in objects)
             {
-                if (curPool == null) needDelete.Add(curPool);
+                if (obj == null) needDelete.Add(obj);
             }
 
             int j = 0;

@@ -21,51 +21,51 @@ public class HairPhysic : MonoBehaviour
     {
         for (int i = 0; i < curles.Count; i++)
         {
-            AnimatedCurl newComp = new AnimatedCurl();
-            newComp.chain = new List<HairCurlPart>();
+            AnimatedCurl newCurl = new AnimatedCurl();
+            newCurl.chain = new List<HairCurlPart>();
 
             for (int j = 0; j < curles[i].chain.Count; j++)
             {
-                HairCurlPart parts = new HairCurlPart();
+                HairCurlPart part = new HairCurlPart();
 
-                parts.transform = curles[i].chain[j];
-                parts.origParent = parts.transform.parent;
+                part.transform = curles[i].chain[j];
+                part.origParent = part.transform.parent;
 
-                parts.clone = Instantiate(curles[i].chain[j], parts.origParent);
-                if (parts.clone.TryGetComponent<Renderer>(out Renderer r))
+                part.clone = Instantiate(curles[i].chain[j], part.origParent);
+                if (part.clone.TryGetComponent<Renderer>(out Renderer r))
                 {
                     r.enabled = false;
                 }
                 
-                for (int k = 0; k < parts.clone.childCount; k++)
+                for (int k = 0; k < part.clone.childCount; k++)
                 {
-                    Destroy(parts.clone.GetChild(k).gameObject);
+                    Destroy(part.clone.GetChild(k).gameObject);
                 }
 
-                parts.origLocalPosition = parts.transform.localPosition;
-                parts.origLocalEuler = parts.transform.localEulerAngles;
-                parts.origForward = parts.transform.parent.forward - parts.transform.forward;
-                parts.origMatrix = parts.transform.localToWorldMatrix;
-                parts.origLocalRotation = parts.transform.localRotation;
-                parts.originalUp = parts.transform.up;
-                parts.lastUp = parts.transform.up;
+                part.origLocalPosition = part.transform.localPosition;
+                part.origLocalEuler = part.transform.localEulerAngles;
+                part.origForward = part.transform.parent.forward - part.transform.forward;
+                part.origMatrix = part.transform.localToWorldMatrix;
+                part.origLocalRotation = part.transform.localRotation;
+                part.originalUp = part.transform.up;
+                part.lastUp = part.transform.up;
 
-                parts.randomMultiplier = Random.Range(0.5f, 1.7f);
-                parts.lastPosition = parts.transform.position - transform.forward * 2;
-                parts.lastRotation = parts.transform.rotation;
+                part.randomMultiplier = Random.Range(0.5f, 1.7f);
+                part.lastPosition = part.transform.position - transform.forward * 2;
+                part.lastRotation = part.transform.rotation;
 
-                parts.localEulerY = parts.transform.localEulerAngles.y;
+                part.localEulerY = part.transform.localEulerAngles.y;
 
-                newComp.chain.Add(parts);
+                newCurl.chain.Add(part);
             }
 
-            newComp.curl = curles[i];
-            if (newComp.curl.alignMinAngleTransform != null)
+            newCurl.curl = curles[i];
+            if (newCurl.curl.alignMinAngleTransform != null)
             {
-                newComp.startAngleToOther = Vector3.Angle(newComp.curl.transform.up, newComp.curl.alignMinAngleTransform.up);
+                newCurl.startAngleToOther = Vector3.Angle(newCurl.curl.transform.up, newCurl.curl.alignMinAngleTransform.up);
             }
-            newComp.randomMultiplier = Random.Range(curlRandomFactor.x, curlRandomFactor.y);
-            animated.Add(newComp);
+            newCurl.randomMultiplier = Random.Range(curlRandomFactor.x, curlRandomFactor.y);
+            animated.Add(newCurl);
         }
 
         rootLastPosition = transform.position;
@@ -107,33 +107,33 @@ public class HairPhysic : MonoBehaviour
 
             for (int i = 0; i < curlInfo.chain.Count; i++)
             {
-                HairCurlPart curl = curlInfo.chain[i];
+                HairCurlPart part = curlInfo.chain[i];
 
                 Quaternion targetRotation;
 
-                targetRotation = Quaternion.FromToRotation(curl.transform.up,
+                targetRotation = Quaternion.FromToRotation(part.transform.up,
                     Vector3.Lerp(
-                        curl.clone.up,
+                        part.clone.up,
                             Vector3.Lerp(
-                                curl.lastPosition - curl.transform.position - bodyVelocity
+                                part.lastPosition - part.transform.position - bodyVelocity
                                 , // Infinity inertia
-                                curl.lastUp - bodyVelocity
+                                part.lastUp - bodyVelocity
                                 , elasticity)
                         ,
                     elasticity2 * Time.deltaTime * fade_timer / FADE_TIMER_MAX)
-                    ) * curl.transform.rotation;
+                    ) * part.transform.rotation;
 
-                curl.transform.rotation = Quaternion.Lerp(
-                    curl.lastRotation,
+                part.transform.rotation = Quaternion.Lerp(
+                    part.lastRotation,
                     targetRotation,
                     Time.deltaTime * curlInfo.randomMultiplier * antidrag * (1 + (curlInfo.chain.Count - i) / (float)curlInfo.chain.Count));
 
-                curl.transform.localEulerAngles = curl.transform.localEulerAngles.ToY(curl.localEulerY);
+                part.transform.localEulerAngles = part.transform.localEulerAngles.ToY(part.localEulerY);
 
-                curl.inertia = curl.lastPosition - curl.transform.position;
-                curl.lastPosition = curl.transform.position;
-                curl.lastRotation = curl.transform.rotation;
-                curl.lastUp = curl.transform.up;
+                part.inertia = part.lastPosition - part.transform.position;
+                part.lastPosition = part.transform.position;
+                part.lastRotation = part.transform.rotation;
+                part.lastUp = part.transform.up;
             }
         }
 

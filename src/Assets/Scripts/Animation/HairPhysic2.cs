@@ -33,7 +33,7 @@ public class HairPhysic2 : MonoBehaviour
                 part.transform = curles[i].chain[j];
                 part.origParent = part.transform.parent;
                 part.clone = GameObject.Instantiate(curles[i].chain[j], part.origParent);
-                if (part.clone.TryGetComponent(out Renderer renerer)) { renerer.enabled = false; }
+                if (part.clone.TryGetComponent(out Renderer renderer)) { renderer.enabled = false; }
 
                 for (int c = 0; c < part.clone.childCount; c++)
                 {
@@ -72,8 +72,8 @@ public class HairPhysic2 : MonoBehaviour
 
     private void HairPhysicsProcess()
     {
-        Vector3 MoveVector = rootLastPosition - transform.position;
-        float yAxis = (MoveVector.y != 0) ? 1 : 0;
+        Vector3 moveVector = rootLastPosition - transform.position;
+        float yAxis = (moveVector.y != 0) ? 1 : 0;
 
         if (rootLastPosition == transform.position)
         {
@@ -92,10 +92,10 @@ public class HairPhysic2 : MonoBehaviour
             {
                 HairCurlPart part = curl.chain[j];
 
-                Quaternion euler = Quaternion.FromToRotation(part.transform.up, Vector3.Lerp(part.transform.up, part.clone.up, yAxis) + MoveVector * 0.5f) * part.transform.rotation;
-                Quaternion euler1 = Quaternion.Lerp(Quaternion.FromToRotation(part.transform.up, part.clone.up) * part.transform.rotation, euler, elasticity2 * Time.deltaTime * fade_timer / FADE_TIMER_MAX);
+                Quaternion moveRotation = Quaternion.FromToRotation(part.transform.up, Vector3.Lerp(part.transform.up, part.clone.up, yAxis) + moveVector * 0.5f) * part.transform.rotation;
+                Quaternion targetRotation = Quaternion.Lerp(Quaternion.FromToRotation(part.transform.up, part.clone.up) * part.transform.rotation, moveRotation, elasticity2 * Time.deltaTime * fade_timer / FADE_TIMER_MAX);
 
-                part.transform.rotation = Quaternion.Lerp(part.lastRotation, euler1, Time.deltaTime * curl.randomMultiplier * antidrag * (1 + (float)(curl.chain.Count - j) / (float)curl.chain.Count));
+                part.transform.rotation = Quaternion.Lerp(part.lastRotation, targetRotation, Time.deltaTime * curl.randomMultiplier * antidrag * (1 + (float)(curl.chain.Count - j) / curl.chain.Count));
 
                 part.transform.localEulerAngles = part.transform.localEulerAngles.ToY(part.localEulerY);
 
